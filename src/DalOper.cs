@@ -322,7 +322,7 @@ public class DalOper
         }
         else
         {
-            strSql = "select top " + nPageSize + @" Td_zjzl.*,TD_zj.strname from Td_zjzl,TD_zj where Td_zjzl.nid not in (select top " + nCurrent * nPageSize + " nid from Td_zjzl where 0=0  " + strWhere + " order by nid desc) " + strWhere + " order by Td_zjzl.nid desc";
+            strSql = "select top " + nPageSize + @" Td_zjzl.*,TD_zj.strname from Td_zjzl,TD_zj where TD_zj.nid= nZjId and Td_zjzl.nid not in (select top " + nCurrent * nPageSize + " nid from Td_zjzl where 0=0  " + strWhere + " order by nid desc) " + strWhere + " order by Td_zjzl.nid desc";
         }
 
         DataTable dt = myIDBOP.ExecCommText(strSql);

@@ -562,7 +562,13 @@ public class DalOper
         dt = myIDBOP.ExecProc();
         if (dt.Rows.Count > 0)
         {
-            EditInfos(strAccount);
+            strSql = "update TD_Info set strReadman=cast(strReadman as varchar(8000))+@strAccount where strReadman not like '%' + @strAccount + '%' and dtaddtime>=@dtAddTime and nItemId=@nItemId and nid<=@nId";
+            myIDBOP.SetProcText(strSql);
+            myIDBOP.AddInProcParam("@strAccount", DBOPDbType.String, strAccount);
+            myIDBOP.AddInProcParam("@dtAddTime", DBOPDbType.Date, DateTime.Now.AddDays(-1));
+            myIDBOP.AddInProcParam("@nItemId", DBOPDbType.Integer, nItemId);
+            myIDBOP.AddInProcParam("@nId", DBOPDbType.Integer, dt.Rows[dt.Rows.Count - 1]["nid"]);
+            myIDBOP.ExecProc(false);
         }
         if (bFirst)
         {
@@ -1008,12 +1014,13 @@ public class DalOper
 
     public bool CanNeedUseTime(string account, out string strTime)
     {
-        account = account.Replace("'", "‘").Replace("\"", "＂").Replace("@", "＠").Replace("-", "—");
         bool bOK = true;
         strTime = "";
 
-        string strSql = "select * from userInfo where ndel =0 and  strAccount = '" + account + "'";
-        DataTable dt = myIDBOP.ExecCommText(strSql);
+        string strSql = "select * from userInfo where ndel =0 and  strAccount = @account";
+        myIDBOP.SetProcText(strSql);
+        myIDBOP.AddInProcParam("@account", DBOPDbType.String, account);
+        DataTable dt = myIDBOP.ExecProc();
         if (dt == null || dt.Rows.Count == 0)
         {
             bOK = false;
@@ -1148,7 +1155,6 @@ public class DalOper
     /// <returns></returns>
     public System.Data.DataTable GetAlluser(string account, string strUserType, string operuser)
     {
-        account = account.Replace("'", "‘").Replace("\"", "＂").Replace("@", "＠").Replace("-", "—");
         string strSql = string.Empty;
         strSql = @"select * from userInfo where ndel =0 and (strParent=@operuser and strAccount like '%' + @account + '%')  or (strAccount=@operuser) order by strPower, dtendtime ";
         myIDBOP.SetProcText(strSql);

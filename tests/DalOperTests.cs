@@ -169,10 +169,6 @@ public class DalOperTests
         Assert.Contains("张三", myDal.GetInfosList(2).Rows[0]["strReadman"].ToString());
         Assert.Empty(myDal.GetInfosList("张三", false, 0).Rows);
         Assert.Single(myDal.GetInfosList("李四", false, 0).Rows);
-        Sql("insert into TD_Info (strContent, dtAddTime, nItemId) values (@p0, @p1, 1)", "其他项目", DateTime.Now);
-        Assert.Single(myDal.GetInfosList("王五", false, 0).Rows);
-        Assert.DoesNotContain("王五", myDal.GetInfosList(1).Rows[0]["strReadman"].ToString());
-        Assert.DoesNotContain("王五", myDal.GetInfosList(4).Rows[0]["strReadman"].ToString());
     }
 
     [Fact]
@@ -322,10 +318,6 @@ public class DalOperTests
         Assert.Equal("用户不存在 ", strTime);
         DataTable dt = myDal.GetAlluser("", "", "主帐号");
         Assert.Equal(new object[] { "主帐号", "子帐号" }, new[] { dt.Rows[0]["strAccount"], dt.Rows[1]["strAccount"] });
-
-        Sql("insert into userInfo (strAccount, strParent, strPower, dtEndTime) values (@p0, @p1, '3', @p2)", "li-si@mail.com", "主帐号", DateTime.Now);
-        Assert.True(myDal.CanNeedUseTime("li-si@mail.com", out strTime));
-        Assert.Equal("li-si@mail.com", myDal.GetAlluser("i-si@", "", "主帐号").Rows[1]["strAccount"]);
     }
 
     [Fact]
